@@ -40,6 +40,7 @@ namespace WorkshopRework
             }
 
             Logs = new MBBindingList<ProductionEntryVM>();
+            Logs.Add(new ProductionEntryVM(true, null));
             List<ProductionEntry> temp;
             if (BetterWorkshopBehavior.productionLogs.TryGetValue(_town, out temp))
             {
@@ -490,7 +491,7 @@ namespace WorkshopRework
             string info = "";
             info += "Workshop Level: " + this._town.Workshops[1].Level + "\n";
             info += "Workshop Capital: " + this._town.Workshops[1].Capital + "\n";
-            info += "Production Capacity: " + (10 + this._town.Workshops[1].Level) + "\n \n";
+            info += "Production Capacity: " + (3 + this._town.Workshops[1].Level) + "\n \n";
             info += "Production Costs\n";
             foreach (var production in this._town.Workshops[1].WorkshopType.Productions)
             {
@@ -522,7 +523,7 @@ namespace WorkshopRework
             string info = "";
             info += "Workshop Level: " + this._town.Workshops[3].Level + "\n";
             info += "Workshop Capital: " + this._town.Workshops[3].Capital + "\n";
-            info += "Production Capacity: " + (10 + this._town.Workshops[3].Level) + "\n \n";
+            info += "Production Capacity: " + (3 + this._town.Workshops[3].Level) + "\n \n";
             info += "Production Costs\n";
             foreach (var production in this._town.Workshops[3].WorkshopType.Productions)
             {
