@@ -121,7 +121,9 @@ namespace WorkshopRework.Host
                     Status(output);
                     break;
                 case "menu":
-                    TownMenu().ForEach(option => output.WriteLine(option.IdString + ": " + option.Text));
+                    List<GameMenuOption> options = TownMenu();
+                    options.ForEach(option => output.WriteLine(option.IdString + ": " + option.Text));
+                    output.Write(options.Count == 0 ? "No option here.\n" : "");
                     break;
                 case "select":
                     GameMenuOption selected = TownMenu().FirstOrDefault(option => option.IdString == argument);
