@@ -131,12 +131,22 @@ namespace WorkshopRework.Host
                     {
                         output.WriteLine("No option " + argument + " here.");
                     }
-                    selected?.OnConsequence(new MenuCallbackArgs());
+                    else
+                    {
+                        selected.OnConsequence(new MenuCallbackArgs());
+                    }
                     break;
                 case "town":
                     Town town = Towns.FirstOrDefault(t => t.Name.ToString() == argument);
-                    output.WriteLine(town == null ? "No town " + argument + "." : "In " + argument + ".");
-                    Settlement.CurrentSettlement = town?.Settlement ?? Settlement.CurrentSettlement;
+                    if (town == null)
+                    {
+                        output.WriteLine("No town " + argument + ".");
+                    }
+                    else
+                    {
+                        Settlement.CurrentSettlement = town.Settlement;
+                        output.WriteLine("In " + argument + ".");
+                    }
                     break;
                 case "show":
                     output.Write(Movie()?.ToString() ?? "No screen is open.\n");
@@ -162,7 +172,10 @@ namespace WorkshopRework.Host
                     {
                         output.WriteLine("No stash is open.");
                     }
-                    InventoryManager.OpenStash?.AddToCounts(Item(words[1]), int.Parse(words[2]));
+                    else
+                    {
+                        InventoryManager.OpenStash.AddToCounts(Item(words[1]), int.Parse(words[2]));
+                    }
                     break;
                 case "day":
                     for (int day = words.Length > 1 ? int.Parse(words[1]) : 1; day > 0; day--)

@@ -89,11 +89,13 @@ namespace TaleWorlds.GauntletUI.Data
             _brushes = brushes;
         }
 
+        private IEnumerable<(XElement, object, int)> AllWidgets => Widgets(_prefab.Element("Window").Elements().First(), _dataSource, 0);
+
         // Each widget a line, indented by its depth, with its attributes and their bound values.
         public override string ToString()
         {
             StringBuilder text = new StringBuilder();
-            foreach ((XElement widget, object context, int depth) in Widgets(_prefab.Element("Window").Elements().First(), _dataSource, 0))
+            foreach ((XElement widget, object context, int depth) in AllWidgets)
             {
                 IEnumerable<string> attributes = widget.Attributes().Where(a => a.Name != "DataSource").Select(a => a.Name + "=\"" + Value(a, context) + "\"");
                 text.AppendLine(new string(' ', 2 * depth) + string.Join(" ", new[] { widget.Name.LocalName }.Concat(attributes)));
@@ -104,7 +106,7 @@ namespace TaleWorlds.GauntletUI.Data
         // Runs the view model method that a widget binds to this command; a disabled widget takes no click.
         public bool ExecuteCommand(string command)
         {
-            foreach ((XElement widget, object context, int depth) in Widgets(_prefab.Element("Window").Elements().First(), _dataSource, 0))
+            foreach ((XElement widget, object context, int depth) in AllWidgets)
             {
                 XAttribute binding = widget.Attributes().FirstOrDefault(a => a.Name.LocalName.StartsWith("Command.") && a.Value == command);
                 XAttribute enabled = widget.Attribute("IsEnabled");
