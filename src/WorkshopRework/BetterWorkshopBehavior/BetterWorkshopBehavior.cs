@@ -95,10 +95,10 @@ namespace WorkshopRework
 
                                 }
                             }
-                            bool b;
-                            if (buyInputs.TryGetValue(settlement.Town, out b))
+                            bool enabled;
+                            if (buyInputs.TryGetValue(settlement.Town, out enabled))
                             {
-                                if(b && workshop.Capital > workshop.InitialCapital)
+                                if(enabled && workshop.Capital > workshop.InitialCapital)
                                 {
                                     BuyInputs(workshop);
                                     
@@ -335,12 +335,12 @@ namespace WorkshopRework
 
                 if (product.IsTradeGood)
                 {
-                    bool b;
-                    if (sellOutputs.TryGetValue(town, out b))
+                    bool enabled;
+                    if (sellOutputs.TryGetValue(town, out enabled))
                     {
                         int minsellprice = getSellPrice(product, town);
                         int marketSellPrice = town.MarketData.GetPrice(product);
-                        if (b && (minsellprice == -1 || !(minsellprice > marketSellPrice)))
+                        if (enabled && (minsellprice == -1 || !(minsellprice > marketSellPrice)))
                         {
                             workshop.ChangeGold(output.Item2 * marketSellPrice);
                             town.Settlement.ItemRoster.AddToCounts(product, output.Item2);
@@ -378,21 +378,21 @@ namespace WorkshopRework
             foreach ((ItemCategory, int) input in inputs)
             {
                 int amount = input.Item2;
-                List<ItemObject> inputs2;
-                if (!Items.TryGetValue(input.Item1, out inputs2))
+                List<ItemObject> itemObjects;
+                if (!Items.TryGetValue(input.Item1, out itemObjects))
                 {
                     return;
                 }
-                foreach (ItemObject item in inputs2)
+                foreach (ItemObject item in itemObjects)
                 {
                     if (getInventoryForTown(town).GetItemNumber(item) > 0)
                     {
 
 
-                        int num = Math.Min(getInventoryForTown(town).GetItemNumber(item), amount);
+                        int consumed = Math.Min(getInventoryForTown(town).GetItemNumber(item), amount);
 
-                        getInventoryForTown(town).AddToCounts(item, -1 * num);
-                        amount -= num;
+                        getInventoryForTown(town).AddToCounts(item, -1 * consumed);
+                        amount -= consumed;
                     }
 
                     if (amount <= 0)
@@ -441,10 +441,10 @@ namespace WorkshopRework
                         foreach ((ItemCategory, int) pair in production.Inputs)
                         {
                             ItemCategory itemToBeBought = pair.Item1;
-                            List<ItemObject> Items2;
-                            if (Items.TryGetValue(itemToBeBought, out Items2))
+                            List<ItemObject> itemObjects;
+                            if (Items.TryGetValue(itemToBeBought, out itemObjects))
                             {
-                                foreach (ItemObject item in Items2)
+                                foreach (ItemObject item in itemObjects)
                                 {
                                     if (!addedItems.Contains(item))
                                     {
@@ -487,10 +487,10 @@ namespace WorkshopRework
                         foreach ((ItemCategory, int) pair in production.Outputs)
                         {
                             ItemCategory itemToBeBought = pair.Item1;
-                            List<ItemObject> Items2;
-                            if (Items.TryGetValue(itemToBeBought, out Items2))
+                            List<ItemObject> itemObjects;
+                            if (Items.TryGetValue(itemToBeBought, out itemObjects))
                             {
-                                foreach (ItemObject item in Items2)
+                                foreach (ItemObject item in itemObjects)
                                 {
                                     if (!addedItems.Contains(item) && item.IsTradeGood)
                                     {

@@ -23,9 +23,9 @@ namespace WorkshopRework
         private string _item_name = "";
         private int _amount = 0;
         private string _date = "";
-        public ProductionEntryVM(bool Title, ProductionEntry entry)
+        public ProductionEntryVM(bool isTitle, ProductionEntry entry)
         {
-            _is_title = Title;
+            _is_title = isTitle;
             if(entry != null)
             {
                 this._item_name = entry._item_name;

@@ -41,12 +41,12 @@ namespace WorkshopRework
 
             Logs = new MBBindingList<ProductionEntryVM>();
             Logs.Add(new ProductionEntryVM(true, null));
-            List<ProductionEntry> temp;
-            if (BetterWorkshopBehavior.productionLogs.TryGetValue(_town, out temp))
+            List<ProductionEntry> log;
+            if (BetterWorkshopBehavior.productionLogs.TryGetValue(_town, out log))
             {
-                foreach (var pe in temp)
+                foreach (var entry in log)
                 {
-                    Logs.Add(new ProductionEntryVM(false, pe));
+                    Logs.Add(new ProductionEntryVM(false, entry));
                 }
             }
 
@@ -342,10 +342,10 @@ namespace WorkshopRework
         {
             get
             {
-                bool temp;
-                if (BetterWorkshopBehavior.buyInputs.TryGetValue(_town, out temp))
+                bool enabled;
+                if (BetterWorkshopBehavior.buyInputs.TryGetValue(_town, out enabled))
                 {
-                    if(temp)
+                    if(enabled)
                     { return "On"; }
                     else { return "Off"; }
                 }
@@ -359,10 +359,10 @@ namespace WorkshopRework
         {
             get
             {
-                bool temp;
-                if (BetterWorkshopBehavior.buyInputs.TryGetValue(_town, out temp))
+                bool enabled;
+                if (BetterWorkshopBehavior.buyInputs.TryGetValue(_town, out enabled))
                 {
-                    if(temp)
+                    if(enabled)
                     { return "ButtonBrush1"; }
                     else { return "ButtonBrush2"; }
                 }
@@ -376,10 +376,10 @@ namespace WorkshopRework
         {
             get
             {
-                bool temp;
-                if (BetterWorkshopBehavior.sellOutputs.TryGetValue(_town, out temp))
+                bool enabled;
+                if (BetterWorkshopBehavior.sellOutputs.TryGetValue(_town, out enabled))
                 {
-                    if(temp)
+                    if(enabled)
                     { return "On"; }
                     else { return "Off"; }
                 }
@@ -393,10 +393,10 @@ namespace WorkshopRework
         {
             get
             {
-                bool temp;
-                if (BetterWorkshopBehavior.sellOutputs.TryGetValue(_town, out temp))
+                bool enabled;
+                if (BetterWorkshopBehavior.sellOutputs.TryGetValue(_town, out enabled))
                 {
-                    if(temp)
+                    if(enabled)
                     { return "ButtonBrush1"; }
                     else { return "ButtonBrush2"; }
                 }
@@ -686,12 +686,12 @@ namespace WorkshopRework
 
         public void SellOutputs()
         {
-            bool temp;
-            if (BetterWorkshopBehavior.sellOutputs.TryGetValue(_town, out temp))
+            bool enabled;
+            if (BetterWorkshopBehavior.sellOutputs.TryGetValue(_town, out enabled))
             {
-                temp = !temp;
+                enabled = !enabled;
                 BetterWorkshopBehavior.sellOutputs.Remove(_town);
-                BetterWorkshopBehavior.sellOutputs.Add(_town, temp);
+                BetterWorkshopBehavior.sellOutputs.Add(_town, enabled);
             }
             BetterWorkshopBehavior.DeleteVMLayer();
             BetterWorkshopBehavior.CreateVMLayer(_town);
@@ -699,12 +699,12 @@ namespace WorkshopRework
 
         public void BuyInputs()
         {
-            bool temp;
-            if (BetterWorkshopBehavior.buyInputs.TryGetValue(_town, out temp))
+            bool enabled;
+            if (BetterWorkshopBehavior.buyInputs.TryGetValue(_town, out enabled))
             {
-                temp = !temp;
+                enabled = !enabled;
                 BetterWorkshopBehavior.buyInputs.Remove(_town);
-                BetterWorkshopBehavior.buyInputs.Add(_town, temp);
+                BetterWorkshopBehavior.buyInputs.Add(_town, enabled);
             }
             BetterWorkshopBehavior.DeleteVMLayer();
             BetterWorkshopBehavior.CreateVMLayer(_town);
