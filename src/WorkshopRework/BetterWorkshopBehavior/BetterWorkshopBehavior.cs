@@ -235,14 +235,13 @@ namespace WorkshopRework
 
         public static void DeleteVMLayer()
         {
-            ScreenBase _topScreen = ScreenManager.TopScreen;
             if (layer != null)
             {
                 layer.InputRestrictions.ResetInputRestrictions();
                 layer.IsFocusLayer = false;
                 if (gauntletMovie != null) { layer.ReleaseMovie(gauntletMovie); }
 
-                _topScreen.RemoveLayer(layer);
+                ScreenManager.TopScreen.RemoveLayer(layer);
             }
             layer = null;
             gauntletMovie = null;
@@ -297,15 +296,13 @@ namespace WorkshopRework
 
         private bool DoProduction(Workshop workshop, WorkshopType.Production production, Town town)
         {
-            IReadOnlyList<(ItemCategory, int)> inputs = production.Inputs;
-            IReadOnlyList<(ItemCategory, int)> outputs = production.Outputs;
             if (!DetermineTownHasSufficientInputs(production, town))
             {
                 return false;
             }
-            ConsumeInputs(inputs, town);
+            ConsumeInputs(production.Inputs, town);
 
-            produceOutputs(workshop, outputs, town);
+            produceOutputs(workshop, production.Outputs, town);
 
             return true;
         }
@@ -414,8 +411,7 @@ namespace WorkshopRework
                     var item = items.GetItemAtIndex(i);
                     if (item.ItemCategory == category)
                     {
-                        int num = items.GetElementNumber(i);
-                        remainingAmount -= num;
+                        remainingAmount -= items.GetElementNumber(i);
                     }
                 }
 
@@ -440,9 +436,8 @@ namespace WorkshopRework
                     {
                         foreach ((ItemCategory, int) pair in production.Inputs)
                         {
-                            ItemCategory itemToBeBought = pair.Item1;
                             List<ItemObject> itemObjects;
-                            if (Items.TryGetValue(itemToBeBought, out itemObjects))
+                            if (Items.TryGetValue(pair.Item1, out itemObjects))
                             {
                                 foreach (ItemObject item in itemObjects)
                                 {
@@ -486,9 +481,8 @@ namespace WorkshopRework
                     {
                         foreach ((ItemCategory, int) pair in production.Outputs)
                         {
-                            ItemCategory itemToBeBought = pair.Item1;
                             List<ItemObject> itemObjects;
-                            if (Items.TryGetValue(itemToBeBought, out itemObjects))
+                            if (Items.TryGetValue(pair.Item1, out itemObjects))
                             {
                                 foreach (ItemObject item in itemObjects)
                                 {

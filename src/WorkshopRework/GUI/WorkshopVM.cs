@@ -571,7 +571,7 @@ namespace WorkshopRework
             }
             InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=8SOh9bah}Choose Production").ToString(), null, list, true, 1, GameTexts.FindText("str_done").ToString(), null, delegate (List<InquiryElement> args)
             {
-                InquiryElement inquiryElement = args.FirstOrDefault<InquiryElement>();
+                InquiryElement inquiryElement = args.FirstOrDefault();
                 if (inquiryElement != null)
                 {
                     ChangeProductionTypeOfWorkshopAction.Apply(this._town.Workshops[1], (WorkshopType)inquiryElement.Identifier, false);
@@ -593,7 +593,7 @@ namespace WorkshopRework
             }
             InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=8SOh9bah}Choose Production").ToString(), null, list, true, 1, GameTexts.FindText("str_done").ToString(), null, delegate (List<InquiryElement> args)
             {
-                InquiryElement inquiryElement = args.FirstOrDefault<InquiryElement>();
+                InquiryElement inquiryElement = args.FirstOrDefault();
                 if (inquiryElement != null)
                 {
                     ChangeProductionTypeOfWorkshopAction.Apply(this._town.Workshops[2], (WorkshopType)inquiryElement.Identifier, false);
@@ -614,7 +614,7 @@ namespace WorkshopRework
             }
             InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=8SOh9bah}Choose Production").ToString(), null, list, true, 1, GameTexts.FindText("str_done").ToString(), null, delegate (List<InquiryElement> args)
             {
-                InquiryElement inquiryElement = args.FirstOrDefault<InquiryElement>();
+                InquiryElement inquiryElement = args.FirstOrDefault();
                 if (inquiryElement != null)
                 {
                     ChangeProductionTypeOfWorkshopAction.Apply(this._town.Workshops[3], (WorkshopType)inquiryElement.Identifier, false);
